@@ -45,7 +45,7 @@ namespace Talsatia.FTPMonitor
 			{
 				if (bRun == false)
 				{
-					Talsatia.Common.Logger.Log(Priority.INFO, "Service was signaled to shutdown. Exiting scheduled routine.");
+					Talsatia.Common.Logger.Log(Priority.Info, "Service was signaled to shutdown. Exiting scheduled routine.");
 					return;
 				}
 
@@ -75,7 +75,7 @@ namespace Talsatia.FTPMonitor
 
 				if (profile.Enabled == false)
 				{
-					if (bDebug) Logger.Log(Priority.DEBUG, "Monitoring disabled '"+ profile.Name +"'");
+					if (bDebug) Logger.Log(Priority.Debug, "Monitoring disabled '"+ profile.Name +"'");
 					return;
 				}
 				
@@ -83,7 +83,7 @@ namespace Talsatia.FTPMonitor
 				long nextTime = profile.NextTime;
 				if (nextTime <= currentTime)
 				{
-					Logger.Log(Priority.INFO, "Polling '"+ profile.Name +"'...");
+					Logger.Log(Priority.Info, "Polling '"+ profile.Name +"'...");
 
 					// If polling throws, LastTime and NextTime are left unchanged, so the profile
 					// stays due and is retried on the next RunTask.
@@ -93,18 +93,18 @@ namespace Talsatia.FTPMonitor
 					// report the previous poll time, or "N/A" on the first poll.
 					profile.LastTime = currentTime;
 					DateTime dt =  new DateTime(currentTime);
-					Logger.Log(Priority.DEBUG, "Set last time. Profile: "+ profile.Name +" Time: "+ dt.ToString());
+					Logger.Log(Priority.Debug, "Set last time. Profile: "+ profile.Name +" Time: "+ dt.ToString());
 
 					nextTime = Schedule.CalculateNextTime(currentTime, profile.Schedule);
 
 					profile.NextTime = nextTime;
 					dt = new DateTime(nextTime);
-					Logger.Log(Priority.DEBUG, "Set next time. Profile: "+ profile.Name +" Time: "+ dt.ToString());
+					Logger.Log(Priority.Debug, "Set next time. Profile: "+ profile.Name +" Time: "+ dt.ToString());
 				}
 			}
 			catch(Exception ex)
 			{
-				Logger.Log(Priority.ERROR, "Profile: " + profile.Name + " Error: " + ex.Message);
+				Logger.Log(Priority.Err, "Profile: " + profile.Name + " Error: " + ex.Message);
 			}
 		}
 		
@@ -118,7 +118,7 @@ namespace Talsatia.FTPMonitor
 			// Critical is checked before warning. An alert is sent only while AlertState is below
 			// that level, so later polls above the threshold do not send it again. Once the state
 			// reaches CRITICAL, the warning check below is skipped.
-			if (profile.CriticalAlert && profile.AlertState < AlertState.CRITICAL)
+			if (profile.CriticalAlert && profile.AlertState < AlertState.Critical)
 			{
 				ulong criticalBytes = BinarySizeFormat.ConvertToBytes(profile.CriticalThreshold, profile.CriticalUnits);
 				// The comparison is inclusive: a size exactly equal to the threshold fires the
@@ -126,17 +126,17 @@ namespace Talsatia.FTPMonitor
 				if (criticalBytes <= dli.Size)
 				{
 					FireCriticalAlert(profile, dli);
-					profile.AlertState = AlertState.CRITICAL;
+					profile.AlertState = AlertState.Critical;
 				}
 			}
 			
-			if (profile.WarningAlert && profile.AlertState < AlertState.WARNING) 
+			if (profile.WarningAlert && profile.AlertState < AlertState.Warning) 
 			{
 				ulong warningBytes = BinarySizeFormat.ConvertToBytes(profile.WarningThreshold, profile.WarningUnits);
 				if (warningBytes <= dli.Size)
 				{
 					FireWarningAlert(profile, dli);
-					profile.AlertState = AlertState.WARNING;
+					profile.AlertState = AlertState.Warning;
 				}
 			}
 		
@@ -152,7 +152,7 @@ namespace Talsatia.FTPMonitor
 
 			try
 			{
-				Logger.Log(Priority.DEBUG, "Firing critical alert for '"+ profile.Name +"'...");
+				Logger.Log(Priority.Debug, "Firing critical alert for '"+ profile.Name +"'...");
 
 				String hostName = Dns.GetHostName();
 				SMTPMail mail = new SMTPMail();
@@ -197,7 +197,7 @@ namespace Talsatia.FTPMonitor
 					mail.Message = msgbody.ToString();
 					mail.To = profile.CriticalEmail1Addr;
 					mail.SendMail();
-					Logger.Log(Priority.INFO, "Emailed critical alert. Profile: '"+ profile.Name +"' Email: '"+ profile.CriticalEmail1Addr +"'");
+					Logger.Log(Priority.Info, "Emailed critical alert. Profile: '"+ profile.Name +"' Email: '"+ profile.CriticalEmail1Addr +"'");
 				}
 
 				// The second recipient gets the subject and body configured on the profile, not
@@ -208,14 +208,14 @@ namespace Talsatia.FTPMonitor
 					mail.Message = profile.Critical_Email_2_Body;
 					mail.To = profile.CriticalEmail2Addr;
 					mail.SendMail();
-					Logger.Log(Priority.INFO, "Emailed critical alert. Profile: '"+ profile.Name +"' Email: '"+ profile.CriticalEmail2Addr +"'");
+					Logger.Log(Priority.Info, "Emailed critical alert. Profile: '"+ profile.Name +"' Email: '"+ profile.CriticalEmail2Addr +"'");
 				}
 
-				profile.AlertState = AlertState.CRITICAL;
+				profile.AlertState = AlertState.Critical;
 			}
 			catch(Exception ex)
 			{
-				Logger.Log(Priority.INFO, "Unable to email critical alert. Profile: '"+ profile.Name +"' Total Space Used: '"+ totalUsedSpace +"' Error: "+ ex.Message);
+				Logger.Log(Priority.Info, "Unable to email critical alert. Profile: '"+ profile.Name +"' Total Space Used: '"+ totalUsedSpace +"' Error: "+ ex.Message);
 			}
 		}
 
@@ -225,7 +225,7 @@ namespace Talsatia.FTPMonitor
 
 			try
 			{
-				Logger.Log(Priority.DEBUG, "Firing critical alert for '"+ profile.Name +"'...");
+				Logger.Log(Priority.Debug, "Firing warning alert for '"+ profile.Name +"'...");
 
 				String hostName = Dns.GetHostName();
 				SMTPMail mail = new SMTPMail();
@@ -269,7 +269,7 @@ namespace Talsatia.FTPMonitor
 					mail.Message = msgbody.ToString();
 					mail.To = profile.WarningEmail1Addr;
 					mail.SendMail();
-					Logger.Log(Priority.INFO, "Emailed critical alert. Profile: '"+ profile.Name +"' Email: '"+ profile.WarningEmail1Addr +"'");
+					Logger.Log(Priority.Info, "Emailed warning alert. Profile: '"+ profile.Name +"' Email: '"+ profile.WarningEmail1Addr +"'");
 				}
 
 				if (profile.WarningEmail2)
@@ -278,14 +278,14 @@ namespace Talsatia.FTPMonitor
 					mail.Message = profile.Warning_Email_2_Body;
 					mail.To = profile.WarningEmail2Addr;
 					mail.SendMail();
-					Logger.Log(Priority.INFO, "Emailed warning alert. Profile: '"+ profile.Name +"' Email: '"+ profile.WarningEmail2Addr +"'");
+					Logger.Log(Priority.Info, "Emailed warning alert. Profile: '"+ profile.Name +"' Email: '"+ profile.WarningEmail2Addr +"'");
 				}
 
-				profile.AlertState = AlertState.CRITICAL;
+				profile.AlertState = AlertState.Critical;
 			}
 			catch(Exception ex)
 			{
-				Logger.Log(Priority.INFO, "Unable to email warning alert. Profile: '"+ profile.Name +"' Total Space Used: '"+ totalUsedSpace +"' Error: "+ ex.Message);
+				Logger.Log(Priority.Info, "Unable to email warning alert. Profile: '"+ profile.Name +"' Total Space Used: '"+ totalUsedSpace +"' Error: "+ ex.Message);
 			}
 		}
 
@@ -294,7 +294,7 @@ namespace Talsatia.FTPMonitor
 			StreamWriter sw = null;
 			try
 			{
-				Logger.Log(Priority.DEBUG, "Appending results to file. Profile: "+ profile.Name +" Total used space: "+ dli.Size +" Bytes");
+				Logger.Log(Priority.Debug, "Appending results to file. Profile: "+ profile.Name +" Total used space: "+ dli.Size +" Bytes");
 
 				// Create our prifile directory if it doesn't exist.
 				FileInfo fi = new FileInfo(profile.File);
@@ -314,11 +314,11 @@ namespace Talsatia.FTPMonitor
 				sw.WriteLine(line);
 				sw.Flush();
 
-				Logger.Log(Priority.INFO, "Appended results to file. Profile: "+ profile.Name +" Total used space: "+ dli.Size +" Bytes");
+				Logger.Log(Priority.Info, "Appended results to file. Profile: "+ profile.Name +" Total used space: "+ dli.Size +" Bytes");
 			}
 			catch (Exception ex)
 			{
-				Logger.Log(Priority.ERROR, "Unable to write resutls to file. Prifile: '"+ profile.Name +"' Total used space: '"+ dli.Size +" Bytes'" +"File: '"+profile.File+"' Error: '"+ex.Message+"'");
+				Logger.Log(Priority.Err, "Unable to write resutls to file. Prifile: '"+ profile.Name +"' Total used space: '"+ dli.Size +" Bytes'" +"File: '"+profile.File+"' Error: '"+ex.Message+"'");
 			}
 			finally
 			{

@@ -267,6 +267,7 @@ namespace Talsatia.FTPMonitor
 		{
 			if (connect())
 			{
+				changeToDirectory = profile.Dir;
 				DirectoryListItem     l = recurse();
 				close();
 				return l;

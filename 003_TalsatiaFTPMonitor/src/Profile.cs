@@ -232,9 +232,9 @@ namespace Talsatia.FTPMonitor
 		{
 			get
 			{
-				// Renders the raw threshold together with its stored unit text, for example a
-				// threshold and unit as the user configured them.
-				return BinarySizeFormat.Format( WarningThreshold, WarningUnits );
+				// Renders the threshold in its stored units, as the user configured them: the
+				// threshold is in those units, so it is converted to bytes for Format.
+				return BinarySizeFormat.Format( BinarySizeFormat.ConvertToBytes( WarningThreshold, WarningUnits ), WarningUnits );
 			}
 		}
 
@@ -242,7 +242,7 @@ namespace Talsatia.FTPMonitor
 		{
 			get
 			{
-				return BinarySizeFormat.Format( CriticalThreshold, CriticalUnits );
+				return BinarySizeFormat.Format( BinarySizeFormat.ConvertToBytes( CriticalThreshold, CriticalUnits ), CriticalUnits );
 			}
 		}
 
@@ -630,6 +630,9 @@ namespace Talsatia.FTPMonitor
 					// Because the NextTime setter writes immediately, this takes effect even if a
 					// later SetValue in this method throws.
 					this.NextTime							= Talsatia.Common.Schedule.CalculateNextTime( DateTime.Now.Ticks, this.Schedule );
+					// Closing the setter's handle ends this one too under Mono, so it is opened again.
+					key.Close();
+					key										= NVS.OpenLocalMachineRegistryKey( RegistryKeyPath );
 				}
 			
 				NVS.SetBoolValue( key, WARNING_ALERT,		this.WarningAlert );

@@ -188,6 +188,8 @@ namespace Talsatia.Common
 			{
 				case ConsoleCtrl.ConsoleEvent.CTRL_C:
 					OnStop();
+					// Disposed here, so no finalizer closes the Logger again once the console is gone.
+					Dispose();
 					break;
 			}
 		}

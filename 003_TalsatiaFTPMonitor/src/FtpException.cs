@@ -1,0 +1,11 @@
+using System;
+
+namespace Talsatia.FTPMonitor
+{
+	public class FtpException : Exception
+	{
+		public FtpException( string message ) : base( message )
+		{
+		}
+	}
+}
