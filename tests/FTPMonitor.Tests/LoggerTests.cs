@@ -12,7 +12,7 @@ namespace FTPMonitor.Tests
 		/// Runs as the entry assembly of an AppDomain of its own, as a program does: Logger keeps
 		/// its log beside the entry assembly. args: REG_PATH, LOG_FILE.
 		/// </summary>
-		public static void Main(string[] args)
+		static void Main(string[] args)
 		{
 			NVS.REG_PATH = args[0];
 			NVS.LOG_FILE = args[1];
