@@ -16,8 +16,8 @@ namespace Talsatia.FTPMonitor
 			DirInfoListViewItem xlvi = (DirInfoListViewItem)x;
 			DirInfoListViewItem ylvi = (DirInfoListViewItem)y;
 
-			// Folders always sort ahead of files; the descending case reverses the sign so the
-			// reversed view still keeps folders first.
+			// Folders always sort ahead of files, in both directions; only the order within
+			// folders and within files is reversed.
 			if (x is DirectoryListViewItem)
 			{
 				if (y is DirectoryListViewItem)
@@ -30,10 +30,7 @@ namespace Talsatia.FTPMonitor
 				else
 				{
 					// y is a file
-					if (Ascending)
-						result = -1;
-					else 
-						result = 1;
+					result = -1;
 				}
 			}
 			else if (x is FileListViewItem)
@@ -48,10 +45,7 @@ namespace Talsatia.FTPMonitor
 				else
 				{
 					// y is a directory
-					if (Ascending)
-						result = 1;
-					else 
-						result = -1;
+					result = 1;
 				}
 			}
 			// If either item is neither subclass, result stays 0 and they count as equal.

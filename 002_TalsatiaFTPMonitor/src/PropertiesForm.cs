@@ -1088,7 +1088,7 @@ namespace Talsatia.FTPMonitor
 				this.Cursor = Cursors.WaitCursor;
 				// Changes the profile at once, whether the dialog is later closed with OK or
 				// Close.
-				profile.AlertState = AlertState.None;
+				profile.AlertState = AlertState.OK;
 			}
 
 			catch(Exception exc)
@@ -1196,6 +1196,8 @@ namespace Talsatia.FTPMonitor
 			try
 			{
 				this.Cursor = Cursors.WaitCursor;
+				// The shell opens the history file in the program that handles it.
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(profile.File));
 			}
 
 			catch(Exception exc)
