@@ -65,6 +65,7 @@ namespace FTPMonitor.Tests
 		public virtual void Dispose()
 		{
 			Registry.LocalMachine.DeleteSubKeyTree(NVS.REG_PATH, false);
+			Registry.CurrentUser.DeleteSubKeyTree(NVS.REG_PATH, false);
 			string dir = Path.Combine(Root, "ftp", Id);
 			if (Directory.Exists(dir))
 				Directory.Delete(dir, true);
