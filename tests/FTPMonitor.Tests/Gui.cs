@@ -8,44 +8,61 @@ using Xunit;
 namespace FTPMonitor.Tests
 {
 	/// <summary>
-	/// Answers the windows that forms open while a test drives them. Every 100 ms, on the window
-	/// thread (inside modal loops too), each new window goes to Answer once; a message box that
+	/// Answers the windows that forms open while a test drives them. Every 100 ms each window newly
+	/// shown is handed, on its own thread (inside modal loops too), to Answer once; a message box that
 	/// Answer leaves is recorded in Messages and answered No, else OK.
 	/// </summary>
 	public class Gui : IDisposable
 	{
-		readonly Timer timer = new Timer();
+		readonly System.Threading.Timer timer;
 		readonly Dictionary<Form, DateTime> opened = new Dictionary<Form, DateTime>();
 		public readonly List<string> Messages = new List<string>();
 		public Func<Form, bool> Answer = f => false;
 
 		public Gui()
 		{
-			timer.Interval = 100;
-			timer.Tick += Tick;
-			timer.Start();
+			timer = new System.Threading.Timer(Tick, null, 100, 100);
 		}
 
-		void Tick(object sender, EventArgs e)
+		void Tick(object state)
 		{
-			foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+			Form[] forms;
+			try
 			{
-				if (!f.Visible)
-					continue;
-				if (opened.ContainsKey(f))
-				{
-					// A window left open by a failing test is closed, so the test ends.
-					if (DateTime.Now - opened[f] > TimeSpan.FromSeconds(20) && f.Modal)
-						f.Close();
-					continue;
-				}
-				opened[f] = DateTime.Now;
-				string msg = MessageText(f);
-				if (msg != null)
-					Messages.Add(msg);
-				if (!Answer(f) && msg != null)
-					Click(f, f.Controls.OfType<Button>().Any(b => b.Text == "No") ? "No" : "OK");
+				forms = Application.OpenForms.Cast<Form>().ToArray();
 			}
+			catch (InvalidOperationException)
+			{
+				return;
+			}
+			lock (opened)
+			{
+				foreach (Form f in forms)
+				{
+					if (!f.IsHandleCreated || !f.Visible)
+						continue;
+					if (!opened.ContainsKey(f))
+					{
+						opened[f] = DateTime.Now;
+						f.BeginInvoke(new MethodInvoker(() => Handle(f)));
+					}
+					// A window left open by a failing test is closed, so the test ends.
+					else if (DateTime.Now - opened[f] > TimeSpan.FromSeconds(20) && f.Modal)
+						f.BeginInvoke(new MethodInvoker(f.Close));
+				}
+				// A window shown again, as a dialog is, counts as new.
+				foreach (Form f in opened.Keys.Where(f => !forms.Contains(f) || !f.Visible).ToArray())
+					opened.Remove(f);
+			}
+		}
+
+		void Handle(Form f)
+		{
+			string msg = MessageText(f);
+			if (msg != null)
+				Messages.Add(msg);
+			if (!Answer(f) && msg != null)
+				Click(f, f.Controls.OfType<Button>().Any(b => b.Text == "No") ? "No" : "OK");
 		}
 
 		/// <summary>The text of a message box, or null for another window.</summary>
@@ -102,7 +119,6 @@ namespace FTPMonitor.Tests
 
 		public void Dispose()
 		{
-			timer.Stop();
 			timer.Dispose();
 			foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
 				f.Dispose();

@@ -10,23 +10,29 @@ namespace FTPMonitor.Tests
 	{
 		/// <summary>
 		/// Runs as the entry assembly of an AppDomain of its own, as a program does: Logger keeps
-		/// its log beside the entry assembly. args: REG_PATH, LOG_FILE.
+		/// its log beside the entry assembly. args: REG_PATH, LOG_FILE, then PRIORITY:MESSAGE
+		/// lines to log, or none to truncate the log.
 		/// </summary>
 		static void Main(string[] args)
 		{
 			NVS.REG_PATH = args[0];
 			NVS.LOG_FILE = args[1];
 			Logger.Start();
-			Logger.TruncateLogFile();
+			Logger.LogDebug = true;
+			foreach (string line in args.Skip(2))
+				Logger.Log((Priority)Enum.Parse(typeof(Priority), line.Split(':')[0]), line.Substring(line.IndexOf(':') + 1));
+			if (args.Length == 2)
+				Logger.TruncateLogFile();
 			Logger.Close();
 		}
 
-		void RunLogger(string logFile)
+		/// <summary>Runs Main in an AppDomain of its own; the log is beside this assembly.</summary>
+		internal static void RunLogger(string logFile, params string[] lines)
 		{
 			AppDomain domain = AppDomain.CreateDomain("Logger", null, AppDomain.CurrentDomain.SetupInformation);
 			try
 			{
-				domain.ExecuteAssembly(typeof(LoggerTests).Assembly.Location, new[] { NVS.REG_PATH, logFile });
+				domain.ExecuteAssembly(typeof(LoggerTests).Assembly.Location, new[] { NVS.REG_PATH, logFile }.Concat(lines).ToArray());
 			}
 			finally
 			{

@@ -31,6 +31,8 @@ namespace Talsatia.Common
 			if( regKey != null )
 			{
 				string[] keys = regKey.GetValueNames();
+				// Mono's registry does not keep values in the order they were written: Item_N order.
+				Array.Sort( keys, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal( a, b ) );
 				string[] items = new string[keys.Length];
 				ArrayList array = new ArrayList();
 
@@ -84,6 +86,8 @@ namespace Talsatia.Common
 			if( regKey != null )
 			{
 				string[] keys = regKey.GetValueNames();
+				// Mono's registry does not keep values in the order they were written: Item_N order.
+				Array.Sort( keys, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal( a, b ) );
 				string[] items = new string[keys.Length];
 
 				for( int i=0; i<items.Length; i++ )
