@@ -30,9 +30,7 @@ namespace Talsatia.Common
 
 			if( regKey != null )
 			{
-				string[] keys = regKey.GetValueNames();
-				// Mono's registry does not keep values in the order they were written: Item_N order.
-				Array.Sort( keys, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal( a, b ) );
+				string[] keys = ValueNames( regKey );
 				string[] items = new string[keys.Length];
 				ArrayList array = new ArrayList();
 
@@ -85,9 +83,7 @@ namespace Talsatia.Common
 
 			if( regKey != null )
 			{
-				string[] keys = regKey.GetValueNames();
-				// Mono's registry does not keep values in the order they were written: Item_N order.
-				Array.Sort( keys, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal( a, b ) );
+				string[] keys = ValueNames( regKey );
 				string[] items = new string[keys.Length];
 
 				for( int i=0; i<items.Length; i++ )
@@ -103,6 +99,17 @@ namespace Talsatia.Common
 				}
 				regKey.Close();
 			}
+		}
+
+		/// <summary>
+		/// The value names in Item_N order: Mono's registry does not keep values in the order
+		/// they were written.
+		/// </summary>
+		private static string[] ValueNames( RegistryKey regKey )
+		{
+			string[] keys = regKey.GetValueNames();
+			Array.Sort( keys, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal( a, b ) );
+			return keys;
 		}
 	}
 }
