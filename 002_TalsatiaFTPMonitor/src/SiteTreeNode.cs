@@ -160,7 +160,8 @@ namespace Talsatia.FTPMonitor
 			else
 			{
 				this.mainForm.CloseStatusFormFromThread();
-				TalsatiaMsg.DisplayError(this.mainForm, "Unable to connect to server.");
+				// Shown on the window's thread too, after the status window's close.
+				this.mainForm.BeginInvoke(new MethodInvoker(delegate { TalsatiaMsg.DisplayError(this.mainForm, "Unable to connect to server."); }));
 			}
 		}
 	

@@ -714,6 +714,7 @@ namespace Talsatia.FTPMonitor
 				// A missing value converts to 0. The string written by the setter is parsed back
 				// to ticks here.
 				this.nextTime		= Convert.ToInt64( key.GetValue( NEXT_TIME ) );
+				key.Close();
 				return this.nextTime;
 			}
 			set

@@ -183,6 +183,33 @@ namespace FTPMonitor.Tests
 		}
 
 		[Fact]
+		public void AFailedConnectShowsItsErrorOnTheWindowThread()
+		{
+			Profile bad = SaveSite("bad");
+			bad.Pswd = "not-the-password";
+			bad.Save();
+			SaveSite("good");
+			Start();
+			int shownOn = 0;
+			gui.Answer = f =>
+			{
+				if (Gui.MessageText(f) == "Unable to connect to server.")
+					shownOn = System.Threading.Thread.CurrentThread.ManagedThreadId;
+				return false;
+			};
+			SelectSite("bad");
+			Menu("mnuConnect");
+			Gui.Wait(() => shownOn != 0);
+
+			Assert.Equal(System.Threading.Thread.CurrentThread.ManagedThreadId, shownOn);
+			Assert.Null(Gui.Field<Form>(form, "statusForm"));
+			SiteTreeNode good = SelectSite("good");
+			Menu("mnuConnect");
+			Assert.True(good.IsConnected);
+			form.Close();
+		}
+
+		[Fact]
 		public void CalculateSizeOfTheSiteAndOfAFolder()
 		{
 			FillSiteFiles();
