@@ -22,6 +22,8 @@ namespace FTPMonitor.Tests
 		public override void Dispose()
 		{
 			gui.Dispose();
+			// No later test's window is offered the update served here.
+			File.Delete(Path.Combine(Root, "updates", "versions.xml"));
 			base.Dispose();
 		}
 
@@ -130,8 +132,10 @@ namespace FTPMonitor.Tests
 				Assert.Equal(new object[] { number, 100, "setup.exe" }, new object[] { cvi.number, cvi.size, cvi.file });
 		}
 
-		[Fact]
-		public void UpdateServiceAsksThenDownloadsAndStartsTheSetup()
+		[Theory]
+		[InlineData(1)]
+		[InlineData(2)]
+		public void UpdateServiceAsksThenDownloadsAndStartsTheSetup(int announcedPart)
 		{
 			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:8080");
 			string setup = Path.Combine(NVS.InstallDirectory, "nevsetup.exe");
@@ -139,7 +143,8 @@ namespace FTPMonitor.Tests
 			File.Copy(setup, served);
 			File.Delete(setup);
 			File.Delete(Path.Combine(NVS.InstallDirectory, "nevsetup.log"));
-			Serve("1.0.0.1", Id + ".exe", (int)new FileInfo(served).Length);
+			// The version file may announce less than the server sends.
+			Serve("1.0.0.1", Id + ".exe", (int)new FileInfo(served).Length / announcedPart);
 			Form owner = new Form();
 			owner.Show();
 			gui.Answer = f =>
@@ -249,7 +254,16 @@ namespace FTPMonitor.Tests
 			File.AppendAllText(path, "one\ntwo\n");
 			Gui.Wait(() => lvw.Items.Count == 2);
 			Assert.Equal(new[] { "one", "two" }, lvw.Items.Cast<ListViewItem>().Select(i => i.Text));
-			tail.Stop();
+
+			// Stopped while a line waits for the list's thread, Stop returns; a tail thread still
+			// waiting after 10 s is ended so the test can fail.
+			File.AppendAllText(path, "three\n");
+			System.Threading.Thread.Sleep(2000);
+			System.Threading.Thread thread = Gui.Field<System.Threading.Thread>(tail, "tailThread");
+			DateTime start = DateTime.Now;
+			using (new System.Threading.Timer(_ => thread.Abort(), null, 10000, -1))
+				tail.Stop();
+			Assert.True(DateTime.Now - start < TimeSpan.FromSeconds(10));
 			f.Close();
 			File.Delete(path);
 		}

@@ -41,6 +41,15 @@ namespace FTPMonitor.Tests
 		}
 
 		[Fact]
+		public void SyslogHostIsTheLastHostSet()
+		{
+			Logger.SyslogHost = "127.0.0.1";
+			Assert.Equal("127.0.0.1", Logger.SyslogHost);
+			Logger.SyslogHost = "localhost";
+			Assert.Equal("localhost", Logger.SyslogHost);
+		}
+
+		[Fact]
 		public void TruncateLogFileTrimsALogPastMaxLogSizeToWholeLines()
 		{
 			var key = NVS.OpenLocalMachineRegistryKey(NVS.REG_PATH);

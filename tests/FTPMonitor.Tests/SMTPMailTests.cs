@@ -25,6 +25,29 @@ namespace FTPMonitor.Tests
 		}
 
 		[Fact]
+		public void CredentialsGoOnlyOverTLS()
+		{
+			string a = "a" + id + "@example.com";
+			SMTPMail mail = new SMTPMail();
+			string sent = "";
+			mail.PacketSent += p => sent += p + "\n";
+			mail.Username = "mailuser";
+			mail.Password = "mailpass";
+			mail.SendMail("localhost", "monitor@example.com", a, "Sizes", "body");
+
+			Assert.Single(TestEnv.MailsTo(a));
+			Assert.InRange(sent.IndexOf("SEND:STARTTLS"), 0, sent.IndexOf("SEND:AUTH LOGIN"));
+		}
+
+		[Fact]
+		public void AMailTheServerDefersAtTheEndOfItsDataThrows()
+		{
+			SMTPMail mail = new SMTPMail();
+			Exception e = Assert.ThrowsAny<Exception>(() => mail.SendMail("localhost", "monitor@example.com", "busy" + id + "@example.com", "s", "m"));
+			Assert.StartsWith("450 ", e.Message);
+		}
+
+		[Fact]
 		public void UnreachableServerThrows()
 		{
 			SMTPMail mail = new SMTPMail();

@@ -71,6 +71,9 @@ namespace Talsatia.Common
 			p_end.Y += 1; 
 
 			e.Graphics.DrawLine ( p_top, p_start, p_end );
+
+			p_bottom.Dispose();
+			p_top.Dispose();
 		}
 
 		private void LineControl_Resize(object sender, System.EventArgs e)

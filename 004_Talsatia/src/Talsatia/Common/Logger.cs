@@ -49,19 +49,24 @@ namespace Talsatia.Common
 		/// </summary>
 		public static void Close()
 		{
-			try
+			lock (syncObj)
 			{
-				if (udpClient!=null) 
+				try
 				{
-					udpClient.Close();
+					if (udpClient!=null) 
+					{
+						udpClient.Close();
+						udpClient = null;
+					}
 				}
-			}
-			catch (SocketException)
-			{
-			}
-			if (w!=null) 
-			{
-				w.Close();
+				catch (SocketException)
+				{
+				}
+				if (w!=null) 
+				{
+					w.Close();
+					w = null;
+				}
 			}
 			Console.WriteLine("Logger closed.");
 		}
@@ -127,6 +132,8 @@ namespace Talsatia.Common
 				{
 					if (String.Compare(syslogHost, value,true)!=0) 
 					{
+						if (udpClient!=null) udpClient.Close();
+						syslogHost = value;
 						udpClient = new UdpClient(value, PORT);
 						Log(Priority.Info, "Redirecting syslog to " + value + ":" + PORT);
 					}
@@ -223,7 +230,7 @@ namespace Talsatia.Common
 								if (_tempBuff[_initialWriteByteIndex]=='\n')
 								{
 									++_initialWriteByteIndex;
-									bytesTruncated++;
+									bytesTruncated += _initialWriteByteIndex;
 									break;
 								}
 								++_initialWriteByteIndex;

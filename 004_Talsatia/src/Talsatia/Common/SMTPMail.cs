@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Text;
 
@@ -30,6 +32,7 @@ namespace Talsatia.Common
 		private int    resultCode		= 0;
 		private string[] toList;
 		private Socket clientSocket;
+		private Stream stream;
 		private string result			= "";
 		#endregion
 
@@ -52,7 +55,7 @@ namespace Talsatia.Common
 		public string Password { get { return password; } set { password = value; } }
 		public string From { get { return from; } set { from = value.Replace ( " ", "" ); } }
 		public string FromName { get { return fromName; } set { fromName = value; } }
-		public string To { get { return to; } set { to = value; char [] splitter = { ',', ' ', ';' }; toList = to.Split ( splitter ); } }
+		public string To { get { return to; } set { to = value; char [] splitter = { ',', ' ', ';' }; toList = to.Split ( splitter, StringSplitOptions.RemoveEmptyEntries ); } }
 		public string[] ToList { get { return toList; } set { toList = value; } }
 		public string Subject { get { return subject; } set { subject = value; } }
 		public string Message { get { return message; } set { message = value; } }
@@ -117,7 +120,7 @@ namespace Talsatia.Common
 				// Terminate the session
 				sendTerminator();
 
-				if ( resultCode != 250 && resultCode != 450 )
+				if ( resultCode != 250 )
 				{
 					throw new Exception ( result );
 				}
@@ -186,6 +189,7 @@ namespace Talsatia.Common
 
 				// Connect the socket
 				clientSocket.Connect ( EPhost );
+				stream = new NetworkStream ( clientSocket );
 			}
 			catch ( Exception )
 			{
@@ -200,6 +204,20 @@ namespace Talsatia.Common
 
 			if ( username != null && username.Length > 0 && password != null && password.Length > 0 )
 			{
+				SendCommand ( "EHLO " + localhost, true );
+				if ( resultCode != 250 )
+					throw new Exception ( result );
+
+				// The credentials go only over TLS: STARTTLS, then EHLO again on the encrypted
+				// stream, which checks the server's certificate for the host name.
+				SendCommand ( "STARTTLS", true );
+				if ( resultCode != 220 )
+					throw new Exception ( result );
+
+				SslStream ssl = new SslStream ( stream );
+				ssl.AuthenticateAsClient ( host );
+				stream = ssl;
+
 				SendCommand ( "EHLO " + localhost, true );
 				if ( resultCode != 250 )
 					throw new Exception ( result );
@@ -260,7 +278,7 @@ namespace Talsatia.Common
 			while ( bytes < buffer.Length )
 			{
 				// Read 1-byte at a time & check for EOL marker
-				if ( clientSocket.Receive ( buffer, bytes, 1, SocketFlags.None ) == 1 )
+				if ( stream.Read ( buffer, bytes, 1 ) == 1 )
 				{
 					// \r\n is our EOL
 					if ( bytes > 0 && buffer[ bytes ] == 10 && buffer[ bytes - 1 ] == 13 )
@@ -279,7 +297,7 @@ namespace Talsatia.Common
 		private void SendCommand ( string command, bool getResponse, string logText = null )
 		{
 			Byte[] bytes = Encoding.ASCII.GetBytes ( (command + "\r\n").ToCharArray() );
-			clientSocket.Send ( bytes, bytes.Length, SocketFlags.None );
+			stream.Write ( bytes, 0, bytes.Length );
 
 			string shown = logText ?? command;
 

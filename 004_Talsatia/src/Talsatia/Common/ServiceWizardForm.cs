@@ -43,20 +43,22 @@ namespace Talsatia.Common
 
 		#region External members
 
+		// Service handles and the lock are pointer-sized, and SetLastError keeps each call's error
+		// code for Marshal.GetLastWin32Error.
 		[System.Runtime.InteropServices.DllImport("advapi32.dll")]
-		public static extern int OpenSCManager(string lpMachineName,string lpSCDB, int scParameter);
-		[System.Runtime.InteropServices.DllImport("Advapi32.dll")]
-		public static extern bool ChangeServiceConfig(Int32 hService,Int32 dwServiceType,Int32 dwStartType,Int32 dwErrorControl,String lpBinaryPathName,String lpLoadOrderGroup,IntPtr lpdwTagId,String lpDependencies,String lpServiceStartName,String lpPassword,String lpDisplayName);
+		public static extern IntPtr OpenSCManager(string lpMachineName,string lpSCDB, int scParameter);
+		[System.Runtime.InteropServices.DllImport("Advapi32.dll", SetLastError = true)]
+		public static extern bool ChangeServiceConfig(IntPtr hService,Int32 dwServiceType,Int32 dwStartType,Int32 dwErrorControl,String lpBinaryPathName,String lpLoadOrderGroup,IntPtr lpdwTagId,String lpDependencies,String lpServiceStartName,String lpPassword,String lpDisplayName);
 		[System.Runtime.InteropServices.DllImport("advapi32.dll")]
-		public static extern int OpenService(int SCHANDLE,string lpSvcName,int dwNumServiceArgs);
+		public static extern IntPtr OpenService(IntPtr SCHANDLE,string lpSvcName,int dwNumServiceArgs);
 		[System.Runtime.InteropServices.DllImport("advapi32.dll")]
-		public static extern void CloseServiceHandle(int SCHANDLE);
+		public static extern void CloseServiceHandle(IntPtr SCHANDLE);
 		[System.Runtime.InteropServices.DllImport("advapi32.dll")]
-		public static extern int LockServiceDatabase(int hSCManager);
+		public static extern IntPtr LockServiceDatabase(IntPtr hSCManager);
 		[System.Runtime.InteropServices.DllImport("advapi32.dll")]
-		public static extern bool UnlockServiceDatabase(int ScLock);
-		[System.Runtime.InteropServices.DllImport("advapi32.dll")]
-		public static extern int StartService(int SVHANDLE,int dwNumServiceArgs,string lpServiceArgVectors);
+		public static extern bool UnlockServiceDatabase(IntPtr ScLock);
+		[System.Runtime.InteropServices.DllImport("advapi32.dll", SetLastError = true)]
+		public static extern int StartService(IntPtr SVHANDLE,int dwNumServiceArgs,string lpServiceArgVectors);
 		[System.Runtime.InteropServices.DllImport("kernel32.dll")]
 		public static extern int GetLastError();
 
@@ -476,9 +478,9 @@ namespace Talsatia.Common
 			// Combined value is 0x000f01ff.
 			int SERVICE_ALL_ACCESS=STANDARD_RIGHTS_REQUIRED | SERVICE_QUERY_CONFIG | SERVICE_CHANGE_CONFIG | SERVICE_QUERY_STATUS | SERVICE_ENUMERATE_DEPENDENTS | SERVICE_START | SERVICE_STOP | SERVICE_PAUSE_CONTINUE | SERVICE_INTERROGATE | SERVICE_USER_DEFINED_CONTROL;
 
-			int serviceHandleManager=0;
-			int servicehandle=0;
-			int serviceLockHandle=0;
+			IntPtr serviceHandleManager=IntPtr.Zero;
+			IntPtr servicehandle=IntPtr.Zero;
+			IntPtr serviceLockHandle=IntPtr.Zero;
 
 			try
 			{
@@ -502,12 +504,12 @@ namespace Talsatia.Common
 
 				// open the service control manager
 				serviceHandleManager = OpenSCManager(null,null,SC_MANAGER_ALL_ACCESS);
-				if(serviceHandleManager==0)
+				if(serviceHandleManager==IntPtr.Zero)
 					throw new Exception("Unable to open Windows Service Control Manager.");
 
 				// try and open the service
 				servicehandle = OpenService(serviceHandleManager,NVS.SERVICE_NAME,SERVICE_ALL_ACCESS);
-				if(servicehandle==0)
+				if(servicehandle==IntPtr.Zero)
 					throw new Exception("Unable to open service.");
 
 				#endregion
@@ -516,7 +518,7 @@ namespace Talsatia.Common
 
 				// lock database for service control manager changes
 				serviceLockHandle=LockServiceDatabase(serviceHandleManager);
-				if(serviceLockHandle==0)
+				if(serviceLockHandle==IntPtr.Zero)
 					throw new Exception("Unable to lock Windows Service Control Manager database.");
 				#endregion
 
@@ -527,7 +529,7 @@ namespace Talsatia.Common
 				// as it was too.
 				if (! ChangeServiceConfig(servicehandle,SERVICE_NO_CHANGE,SERVICE_NO_CHANGE,SERVICE_NO_CHANGE, null,null,System.IntPtr.Zero, null , username,password, null))
 				{
-					int LastErr = GetLastError();
+					int LastErr = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
 					string ErrMsg = GetMessageWithException(LastErr);
 					throw new Exception("Unable to start service. "+ErrMsg);
 				}
@@ -540,7 +542,7 @@ namespace Talsatia.Common
 				{
 					UnlockServiceDatabase(serviceLockHandle);
 					// Cleared so the finally block doesn't release the same lock a second time.
-					serviceLockHandle=0;
+					serviceLockHandle=IntPtr.Zero;
 				}
 				catch(Exception)
 				{}
@@ -574,6 +576,7 @@ namespace Talsatia.Common
 				{
 					AppendStatus(NVS.SERVICE_NAME+" already stopped");
 				}
+				sc.Close();
 				#endregion
 
 				#region Start service
@@ -584,7 +587,7 @@ namespace Talsatia.Common
 				int ret=StartService(servicehandle,0,null);
 				if(ret==0)
 				{
-					int LastErr = GetLastError();
+					int LastErr = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
 					string ErrMsg = GetMessageWithException(LastErr);
 					throw new Exception("Unable to start service. "+ErrMsg);
 				}

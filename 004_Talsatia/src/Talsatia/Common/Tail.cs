@@ -72,7 +72,8 @@ namespace Talsatia.Common
 					if (line == null)
 						Thread.Sleep(1000);
 					else if (bTail)
-						lvw.Invoke(this.LineReceived, new object[] {line});
+						// Not waited for, so Stop on the list's thread never waits on a line in delivery.
+						lvw.BeginInvoke(this.LineReceived, new object[] {line});
 				}
 
          }

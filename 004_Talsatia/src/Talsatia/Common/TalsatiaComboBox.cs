@@ -68,6 +68,7 @@ namespace Talsatia.Common
 				// Keeps the on-screen list in step with the registry by moving the text to the
 				// top.
 				Items.Insert( 0, Text );
+				regKey.Close();
 			}
 		}
 

@@ -80,11 +80,8 @@ namespace Talsatia.Common
 
 				// Bounds are applied before the state, so a form restored from maximized returns
 				// to its saved normal bounds.
-				if( ws != FormWindowState.Maximized )
-				{
-					Location = new Point(left, top);
-					Size = new Size(width, height);
-				}
+				Location = new Point(left, top);
+				Size = new Size(width, height);
 
 				if( ws != FormWindowState.Minimized )
 				{

@@ -166,9 +166,16 @@ namespace Talsatia.Common
         {
             if (e.Control && e.KeyCode == Keys.C && SelectedItems.Count > 0)
             {
-                // Copies only the first selected item, using ListViewItem.ToString rather than the
-                // cell text alone.
-                Clipboard.SetDataObject(SelectedItems[0].ToString());
+                // Copies the selected rows, a line each, with their cells separated by ", " as
+                // Export writes them.
+                string text = "";
+                foreach (ListViewItem item in SelectedItems)
+                {
+                    foreach (ListViewItem.ListViewSubItem subItem in item.SubItems)
+                        text += (subItem == item.SubItems[0] ? "" : ", ") + subItem.Text;
+                    text += "\r\n";
+                }
+                Clipboard.SetDataObject(text);
             }
         }
 
@@ -245,10 +252,10 @@ namespace Talsatia.Common
             public int iSubItem = 0;
             public uint state = 0;
             public uint stateMask = 0;
-            public uint pszText = 0;
+            public IntPtr pszText = IntPtr.Zero;
             public int cchTextMax = 0;
             public int iImage = 0;
-            public uint lParam = 0;
+            public IntPtr lParam = IntPtr.Zero;
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -382,6 +389,8 @@ namespace Talsatia.Common
 
         private Bitmap upBM = null;
         private Bitmap downBM = null;
+        private IntPtr upHbm = IntPtr.Zero;
+        private IntPtr downHbm = IntPtr.Zero;
 
         /// <summary>
         /// Draws an 8x8 triangle arrow with system colours.
@@ -426,11 +435,13 @@ namespace Talsatia.Common
                 return;
             }
 
-            // Both bitmaps are created once on first use and reused.
+            // Both bitmaps and their GDI handles are created once on first use and reused.
             if( upBM == null )
             {
                 upBM = GetBitmap( true );
                 downBM = GetBitmap( false );
+                upHbm = upBM.GetHbitmap();
+                downHbm = downBM.GetHbitmap();
             }
 
             HDITEM hditem = new HDITEM();
@@ -450,12 +461,11 @@ namespace Talsatia.Common
                         hditem.fmt |= (HDF_STRING | HDF_BITMAP | HDF_BITMAP_ON_RIGHT);
                         if (sortAscending)
                         {
-                            // GetHbitmap creates a new GDI bitmap each time it is called.
-                            hditem.hbm = upBM.GetHbitmap();
+                            hditem.hbm = upHbm;
                         }
                         else
                         {
-                            hditem.hbm = downBM.GetHbitmap();
+                            hditem.hbm = downHbm;
                         }
                     }
                     else

@@ -247,12 +247,14 @@ namespace Talsatia.Common
 				}
 							
 				Random rand = new Random((int)DateTime.Now.Ticks);
-				currentTip = rand.Next(tipList.Count - 1);
+				currentTip = rand.Next(tipList.Count);
 
 				txtTip.Text = (string)tipList[currentTip];
 			}
 			catch (Exception e)
 			{
+				if (fs != null)
+					fs.Close();
 				throw new IOException("Unable to read application.config. Error: " + e.Message);
 			}
 		}

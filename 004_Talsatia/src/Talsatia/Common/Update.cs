@@ -52,13 +52,19 @@ namespace Talsatia.Common
 			{
 				cvi = null;
 
-				WebRequest req = System.Net.WebRequest.Create("http://updates.example/downloads/versions.xml");
+				WebRequest req = System.Net.WebRequest.Create("https://updates.example/downloads/versions.xml");
 				WebResponse response = req.GetResponse();
 				responseStream = response.GetResponseStream();
 				XmlDocument doc = new XmlDocument();
 				doc.XmlResolver = null;
-				doc.Load(responseStream);
-				responseStream.Close();
+				try
+				{
+					doc.Load(responseStream);
+				}
+				finally
+				{
+					response.Close();
+				}
 
 				XmlNodeList nodeList = doc.GetElementsByTagName(key);
 				if (nodeList.Count < 1)
@@ -145,7 +151,8 @@ namespace Talsatia.Common
 				byte[] buffer = new byte[4096];
 				int bytes_read = 0;
 
-				WebRequest req = System.Net.WebRequest.Create("http://updates.example/downloads/" + cvi.file);
+				// Over TLS, so the setup program that is saved and started comes from the server itself.
+				WebRequest req = System.Net.WebRequest.Create("https://updates.example/downloads/" + cvi.file);
 				WebResponse response = req.GetResponse();
 
 				lock (this)
@@ -181,6 +188,7 @@ namespace Talsatia.Common
 				finally
 				{
 					writeStream.Close();
+					response.Close();
 				}
 
 				string setupFilename = NVS.InstallDirectory + "\\nevsetup.exe";

@@ -125,6 +125,7 @@ namespace Talsatia.Common
 			CancelEventArgs e)
 		{
 			isClosing = true;
+			update.Close();
 		}
 
 
@@ -153,7 +154,8 @@ namespace Talsatia.Common
 		private void PacketReceived(int bytes_received)
 		{
 			lblStatus.Text = bytes_received.ToString() + " bytes received";
-			progressBar.Value = bytes_received;
+			// A server may send more than the version file announced.
+			progressBar.Value = Math.Min(bytes_received, progressBar.Maximum);
 		}
 	}
 }

@@ -19,30 +19,32 @@ namespace Talsatia.Common
 		protected abstract void InitializeService();
 		protected abstract void RunTask(long currentTime);
 
-		[DllImport("advapi32.dll")]
-		public static extern int OpenSCManager(string lpMachineName, string lpSCDB, 
+		// Service handles are pointer-sized, and SetLastError keeps each call's error code for
+		// Marshal.GetLastWin32Error.
+		[DllImport("advapi32.dll", SetLastError = true)]
+		public static extern IntPtr OpenSCManager(string lpMachineName, string lpSCDB, 
 			int scParameter);
 
-		[DllImport("Advapi32.dll")]
-		public static extern int CreateService (int SC_HANDLE, string lpSvcName,
+		[DllImport("Advapi32.dll", SetLastError = true)]
+		public static extern IntPtr CreateService (IntPtr SC_HANDLE, string lpSvcName,
 			string lpDisplayName, int dwDesiredAccess, int dwServiceType, 
 			int dwStartType,int dwERRControl, string lpPathName, 
-			string lpLoadOrderGroup, int lpdwTagId, string lpDependencies, 
+			string lpLoadOrderGroup, IntPtr lpdwTagId, string lpDependencies, 
 			string lpServiceStartName, string lpPassword);
 
 		[DllImport("advapi32.dll")]
-		public static extern void CloseServiceHandle(int SCHANDLE);
+		public static extern void CloseServiceHandle(IntPtr SCHANDLE);
 
-		[DllImport("advapi32.dll")]
-		public static extern int StartService (int SVHANDLE, int dwNumServiceArgs, 
+		[DllImport("advapi32.dll", SetLastError = true)]
+		public static extern int StartService (IntPtr SVHANDLE, int dwNumServiceArgs, 
 			string lpServiceArgVectors);
 
-		[DllImport("advapi32.dll")]
-		public static extern int OpenService (int SCHANDLE, string lpSvcName, 
+		[DllImport("advapi32.dll", SetLastError = true)]
+		public static extern IntPtr OpenService (IntPtr SCHANDLE, string lpSvcName, 
 			int dwNumServiceArgs);
 
 		[DllImport("advapi32.dll")]
-		public static extern int DeleteService (int SVHANDLE);
+		public static extern int DeleteService (IntPtr SVHANDLE);
 
 		[DllImport("kernel32.dll")]
 		public static extern int GetLastError();
@@ -181,6 +183,7 @@ namespace Talsatia.Common
 				Logger.Facility = 
 					(Facility)NVS.GetIntValue(key, "syslog_facility");
 			}
+			key.Close();
 		}
 		void InputHandler(ConsoleCtrl.ConsoleEvent consoleEvent)
 		{
@@ -251,31 +254,32 @@ namespace Talsatia.Common
 				SERVICE_START | SERVICE_STOP | SERVICE_PAUSE_CONTINUE | 
 				SERVICE_INTERROGATE | SERVICE_USER_DEFINED_CONTROL);
 
-			int svc_manager = 0;
-			int svc_handle = 0;
+			IntPtr svc_manager = IntPtr.Zero;
+			IntPtr svc_handle = IntPtr.Zero;
 
 			try {
 				Logger.Log(Priority.Info, "Installing the " 
 					+ ServiceName + " service...");
 				
 				Assembly asm = Assembly.GetEntryAssembly();
-				string path = asm.Location; 
+				// Quoted, so a path with spaces names this program and no other.
+				string path = "\"" + asm.Location + "\""; 
 
 				svc_manager = OpenSCManager(null, null, 
 					SC_MANAGER_CREATE_SERVICE);
 		
-				if (svc_manager == 0)
+				if (svc_manager == IntPtr.Zero)
 					throw new Exception("Unable to open Windows Service "
 						+ "Control Manager.");
 
 				svc_handle = CreateService(svc_manager, ServiceName, 
 					ServiceName, SERVICE_ALL_ACCESS, SERVICE_WIN32_OWN_PROCESS,
 					SERVICE_AUTO_START, SERVICE_ERROR_NORMAL, path, 
-					null, 0, null, null, null);
+					null, IntPtr.Zero, null, null, null);
 
-				if (svc_handle == 0)
+				if (svc_handle == IntPtr.Zero)
 				{
-					int LastErr = GetLastError();
+					int LastErr = Marshal.GetLastWin32Error();
 					string msg = GetMessageWithException(LastErr);
 
 					throw new Exception("Unable to create service. " + msg);
@@ -283,7 +287,7 @@ namespace Talsatia.Common
 
 				if ( StartService(svc_handle, 0, null) == 0)
 				{
-					int LastErr = GetLastError();
+					int LastErr = Marshal.GetLastWin32Error();
 					string msg = GetMessageWithException(LastErr);
 
 					throw new Exception("Unable to start service. " + msg);
@@ -303,8 +307,8 @@ namespace Talsatia.Common
 			const int GENERIC_WRITE = 0x40000000;
 			const int DELETE = 0x10000;
 
-			int svc_manager = 0;
-			int svc_handle = 0;
+			IntPtr svc_manager = IntPtr.Zero;
+			IntPtr svc_handle = IntPtr.Zero;
 
 			try {
 				Logger.Log(Priority.Info, "Uninstalling the " 
@@ -312,13 +316,13 @@ namespace Talsatia.Common
 				
 				svc_manager = OpenSCManager(null, null, GENERIC_WRITE);
 		
-				if (svc_manager == 0)
+				if (svc_manager == IntPtr.Zero)
 					throw new Exception("Unable to open Windows Service "
 						+ "Control Manager.");
 
 				svc_handle = OpenService(svc_manager, ServiceName, DELETE);
 
-				if (svc_handle == 0)
+				if (svc_handle == IntPtr.Zero)
 					throw new Exception("Unable to open service.");
 
 				int ok = DeleteService(svc_handle);
