@@ -475,6 +475,9 @@ namespace Talsatia.FTPMonitor
 
 				// get sub-string
 				subLen = strlist.Substring(start).IndexOf('\n');
+				// The last line may have no '\n'.
+				if (subLen == -1)
+					subLen = strlist.Length - start;
 				// get substring. skip last character which is '\n'
 				token  = strlist.Substring(start, start + subLen - start);
 
@@ -581,6 +584,9 @@ namespace Talsatia.FTPMonitor
 			{
 				// get sub-string
 				subLen = strlist.Substring(start).IndexOf('\n');
+				// The last line may have no '\n'.
+				if (subLen == -1)
+					subLen = strlist.Length - start;
 				// get substring. skip last character '\n'
 				token  = strlist.Substring(start, start + subLen - start);
 				// point to next token

@@ -208,6 +208,9 @@ namespace Talsatia.FTPMonitor
 			if (state != State.IDLE)
 				throw new FtpException ("Pending response. State: '" + state + "'");
 
+			// An earlier session ends here, while idle: closed on the worker, it would wait for
+			// that same worker to finish.
+			close();
 			state = State.CONNECT;
 
 			ThreadStart	ts = new ThreadStart(ConnectThread);
@@ -532,15 +535,16 @@ namespace Talsatia.FTPMonitor
 		 *
 		 * @param dir directory to change
 		 */
-		private void cwd (string dir)
+		/// <returns>false when the directory could not be changed</returns>
+		private bool cwd (string dir)
 		{
 			if (connected == false)
-				return;
+				return false;
 
 			try
 			{
 				if (dir == null || dir.Equals(".") | dir.Length==0 )
-					return;
+					return true;
 
 				// One path element per CWD keeps the tracked path in step with the server one
 				// level at a time.
@@ -574,10 +578,12 @@ namespace Talsatia.FTPMonitor
 					currentDirectory += '/' + dir;
 	
 				status("Current directory is " + currentDirectory);
+				return true;
 			}
 			catch (Exception e)
 			{
 				status("Unable to change current directory. " + e.Message);
+				return false;
 			}
 		}
 
@@ -591,6 +597,8 @@ namespace Talsatia.FTPMonitor
 			try
 			{
 				status("Getting directory list...");
+				// Cleared first, so a failed listing is not taken for this directory's.
+				listItems = new ListItem [0];
 
 				if (dataSocket != null)
 					dataSocket.Close();
@@ -781,8 +789,10 @@ namespace Talsatia.FTPMonitor
 			try
 			{
 				// Steps down one level. The matching cwd("..") below brings the walk back, so the
-				// parent's loop carries on from the right place.
-				cwd(dli.Name);
+				// parent's loop carries on from the right place. A directory that cannot be entered
+				// is left out.
+				if (!cwd(dli.Name))
+					return;
 			}
 			catch (Exception )
 			{
@@ -866,16 +876,19 @@ namespace Talsatia.FTPMonitor
 			if (result.Length > 3)
 			{
 				char [] ca = result.ToCharArray();
-				// A '-' after the three-digit code marks one line of a multi-line reply. Each such
-				// line is reported and the next one read, and only the final line supplies the
-				// code: "230-Welcome" then "230 Login ok" gives 230.
+				// A '-' after the three-digit code starts a multi-line reply. Each line is reported
+				// and the next one read, whatever it holds, until the line of the same code with no
+				// '-', which supplies the code: "230-Welcome", " Hello" then "230 Login ok" gives 230.
 				if (ca[3] == '-')
 				{
-					if (RecvStatus != null)
-						RecvStatus(result);
+					string code = result.Substring(0, 3);
+					while (result != code && !result.StartsWith(code + " "))
+					{
+						if (RecvStatus != null)
+							RecvStatus(result);
 
-					ReadResponse();
-					return;
+						result = ReadToEOL();
+					}
 				}
 			}
 			resultCode = System.Int32.Parse (result.Substring (0, 3));
@@ -1012,6 +1025,8 @@ namespace Talsatia.FTPMonitor
 
 				// Failure is reported through status and a null return, not an exception; list()
 				// checks for null.
+				if (dataSocket != null)
+					dataSocket.Close();
 				dataSocket = null;
 			}
 

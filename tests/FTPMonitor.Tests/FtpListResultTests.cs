@@ -69,6 +69,22 @@ namespace FTPMonitor.Tests
 		}
 
 		[Fact]
+		public void ALastLineWithoutANewlineIsRead()
+		{
+			FtpListResult unix = new FtpListResult();
+			unix.ParseList("total 8\r\n-rw-r--r--   1 root     staff       5 Jun 24  1999 last", "215 UNIX Type: L8");
+			Assert.True(unix.Next());
+			Assert.Equal("last", unix.Name);
+			Assert.Equal(5UL, unix.Size);
+
+			FtpListResult dos = new FtpListResult();
+			dos.ParseList("12-15-95  10:20AM                  393 last.txt", "215 Windows_NT");
+			Assert.True(dos.Next());
+			Assert.Equal("last.txt", dos.Name);
+			Assert.Equal(393UL, dos.Size);
+		}
+
+		[Fact]
 		public void EmptyListingHasNoEntries()
 		{
 			FtpListResult r = new FtpListResult();

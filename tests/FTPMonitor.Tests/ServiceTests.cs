@@ -1,6 +1,7 @@
 extern alias service;
 using System;
 using System.IO;
+using System.Threading;
 using Talsatia.Common;
 using Xunit;
 using Profile = service::Talsatia.FTPMonitor.Profile;
@@ -86,6 +87,24 @@ namespace FTPMonitor.Tests
 			Assert.Single(MailsTo(Address("warn")));
 			Assert.Equal(AlertState.Critical, Profile.Load("site").AlertState);
 			Assert.Equal("03/02/2026 07:15, 10000", File.ReadAllLines(p.File)[2]);
+		}
+
+		[Fact]
+		public void PollSizesOnlyWhatTheServerLetsItEnterAndList()
+		{
+			// The FTP server refuses to enter a folder named closed and to list one named unlisted.
+			FtpFile("a.bin", 100);
+			FtpFile("closed/b.bin", 1000);
+			FtpFile("unlisted/c.bin", 2000);
+			Profile p = NewProfile("site");
+			p.Save();
+			p.NextTime = 0;
+
+			Thread poll = new Thread(() => new TestService().Poll(new DateTime(2026, 3, 1, 7, 15, 0).Ticks));
+			poll.IsBackground = true;
+			poll.Start();
+			Assert.True(poll.Join(TimeSpan.FromSeconds(30)));
+			Assert.Equal(new[] { "03/01/2026 07:15, 100" }, File.ReadAllLines(p.File));
 		}
 
 		[Fact]
