@@ -25,8 +25,9 @@ namespace Talsatia.FTPMonitor
 				srv.ServiceName = NVS.SERVICE_NAME;
 				srv.Start(args);
 			}
-			catch(Exception)
+			catch(Exception e)
 			{
+				Console.Error.WriteLine(e.Message);
 			}
 		}
  
@@ -104,7 +105,7 @@ namespace Talsatia.FTPMonitor
 			}
 			catch(Exception ex)
 			{
-				Logger.Log(Priority.Err, "Profile: " + profile.Name + " Error: " + ex.Message);
+				Logger.Log(Priority.Err, "Profile: " + (profile == null ? "" : profile.Name) + " Error: " + ex.Message);
 			}
 		}
 		
@@ -117,7 +118,8 @@ namespace Talsatia.FTPMonitor
 
 			// Critical is checked before warning. An alert is sent only while AlertState is below
 			// that level, so later polls above the threshold do not send it again. Once the state
-			// reaches CRITICAL, the warning check below is skipped.
+			// reaches CRITICAL, the warning check below is skipped. An alert that could not be
+			// mailed leaves the state as it was, so the next poll sends it again.
 			if (profile.CriticalAlert && profile.AlertState < AlertState.Critical)
 			{
 				ulong criticalBytes = BinarySizeFormat.ConvertToBytes(profile.CriticalThreshold, profile.CriticalUnits);
@@ -125,8 +127,8 @@ namespace Talsatia.FTPMonitor
 				// alert.
 				if (criticalBytes <= dli.Size)
 				{
-					FireCriticalAlert(profile, dli);
-					profile.AlertState = AlertState.Critical;
+					if (FireCriticalAlert(profile, dli))
+						profile.AlertState = AlertState.Critical;
 				}
 			}
 			
@@ -135,8 +137,8 @@ namespace Talsatia.FTPMonitor
 				ulong warningBytes = BinarySizeFormat.ConvertToBytes(profile.WarningThreshold, profile.WarningUnits);
 				if (warningBytes <= dli.Size)
 				{
-					FireWarningAlert(profile, dli);
-					profile.AlertState = AlertState.Warning;
+					if (FireWarningAlert(profile, dli))
+						profile.AlertState = AlertState.Warning;
 				}
 			}
 		
@@ -146,7 +148,7 @@ namespace Talsatia.FTPMonitor
 			}
 		}
 
-		private void FireCriticalAlert(Profile profile, DirectoryListItem dli)
+		private bool FireCriticalAlert(Profile profile, DirectoryListItem dli)
 		{
 			String totalUsedSpace = BinarySizeFormat.Format(dli.Size);
 
@@ -212,14 +214,16 @@ namespace Talsatia.FTPMonitor
 				}
 
 				profile.AlertState = AlertState.Critical;
+				return true;
 			}
 			catch(Exception ex)
 			{
 				Logger.Log(Priority.Info, "Unable to email critical alert. Profile: '"+ profile.Name +"' Total Space Used: '"+ totalUsedSpace +"' Error: "+ ex.Message);
+				return false;
 			}
 		}
 
-		private void FireWarningAlert(Profile profile, DirectoryListItem dli)
+		private bool FireWarningAlert(Profile profile, DirectoryListItem dli)
 		{
 			String totalUsedSpace = BinarySizeFormat.Format(dli.Size);
 
@@ -282,10 +286,12 @@ namespace Talsatia.FTPMonitor
 				}
 
 				profile.AlertState = AlertState.Critical;
+				return true;
 			}
 			catch(Exception ex)
 			{
 				Logger.Log(Priority.Info, "Unable to email warning alert. Profile: '"+ profile.Name +"' Total Space Used: '"+ totalUsedSpace +"' Error: "+ ex.Message);
+				return false;
 			}
 		}
 

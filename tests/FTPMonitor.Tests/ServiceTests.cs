@@ -90,6 +90,31 @@ namespace FTPMonitor.Tests
 		}
 
 		[Fact]
+		public void AnAlertThatCouldNotBeMailedIsSentAtTheNextPoll()
+		{
+			FtpFile("a.bin", 5000);
+			Profile p = NewProfile("site");
+			p.CriticalAlert = true;
+			p.CriticalThreshold = 1;
+			p.CriticalUnits = "Kilobytes";
+			p.CriticalEmail1 = true;
+			p.CriticalEmail1Addr = Address("crit");
+			p.Save();
+			p.NextTime = 0;
+			NVS.MailHost = "nohost.invalid";
+
+			TestService srv = new TestService();
+			srv.Poll(new DateTime(2026, 3, 1, 7, 15, 0).Ticks);
+			Assert.Equal(AlertState.OK, Profile.Load("site").AlertState);
+
+			NVS.MailHost = "localhost";
+			p.NextTime = 0;
+			srv.Poll(new DateTime(2026, 3, 2, 7, 15, 0).Ticks);
+			Assert.Single(MailsTo(Address("crit")));
+			Assert.Equal(AlertState.Critical, Profile.Load("site").AlertState);
+		}
+
+		[Fact]
 		public void PollSizesOnlyWhatTheServerLetsItEnterAndList()
 		{
 			// The FTP server refuses to enter a folder named closed and to list one named unlisted.
