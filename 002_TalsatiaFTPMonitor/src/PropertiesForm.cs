@@ -1032,9 +1032,9 @@ namespace Talsatia.FTPMonitor
 				profile.User				= txtUser.Text;
 				profile.Pswd				= txtPswd.Text;
 				// The slash is added before backslashes are converted. "pub\in" becomes "/pub\in"
-				// and then "/pub/in". "\pub" becomes "/\pub" and then "//pub". Empty text becomes
-				// "/". The text box keeps the backslash form.
-				if(!txtDir.Text.StartsWith("/"))
+				// and then "/pub/in". "\pub" keeps its backslash and becomes "/pub". Empty text
+				// becomes "/". The text box keeps the backslash form.
+				if(!txtDir.Text.StartsWith("/") && !txtDir.Text.StartsWith("\\"))
 					txtDir.Text				= "/" + txtDir.Text;
 				profile.Dir					= txtDir.Text.Replace('\\','/');
 				profile.Enabled				= chkEnabled.Checked;
