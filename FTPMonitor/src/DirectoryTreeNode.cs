@@ -31,7 +31,7 @@ namespace Talsatia.FTPMonitor
 
 		public void ChangeDirectory()
 		{
-			((SiteTreeNode)this.siteTreeNode).ChangeDirectory(this);
+			this.SiteTreeNode.ChangeDirectory(this);
 		}
 
 		/// <summary>

@@ -12,7 +12,7 @@ namespace Talsatia.FTPMonitor
 			Text = Name = fli.Name;
 			// Fields are set directly because the subitems do not exist yet; the setters would
 			// index past the end.
-			size = Convert.ToUInt64(fli.Size);
+			size = fli.Size;
 			SubItems.Add(Talsatia.Common.BinarySizeFormat.Format(size));
 			diskSize = fli.DiskSize;
 			SubItems.Add(Talsatia.Common.BinarySizeFormat.Format(diskSize));

@@ -823,8 +823,8 @@ namespace Talsatia.FTPMonitor
 						FileListItem            fli     = (FileListItem)li;
 
 						// FileCount counts files only, at every depth below dli.
-						dli.Size               += Convert.ToUInt64(fli.Size);
-						dli.DiskSize           += Convert.ToUInt64(fli.DiskSize);
+						dli.Size               += fli.Size;
+						dli.DiskSize           += fli.DiskSize;
 						dli.FileCount          ++;
 					}
 				}

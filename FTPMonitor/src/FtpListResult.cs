@@ -44,7 +44,7 @@ namespace Talsatia.FTPMonitor
 
 				Math.DivRem ((long)size, 4096, out remainder);
 				if (remainder > 0)
-					diskSize		= size - (ulong)remainder + (ulong)4096;
+					diskSize		= size - (ulong)remainder + 4096;
 				else
 					diskSize 		= size;
 			}

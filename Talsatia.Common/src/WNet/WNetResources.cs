@@ -84,7 +84,7 @@ namespace WNet
       // Cancellation arrives as an exception, so a cancelled scan reports Error, never Complete.
       try
       {
-        GetNextResource((NETRESOURCE)null);
+        GetNextResource(null);
         observer.Complete();
       }
       catch (Exception ex)
