@@ -29,7 +29,7 @@ namespace Talsatia.FTPMonitor
 				FileCount = dtn.DirectoryListItem.FileCount;
 			}
 
-			ImageIndex = 2;
+			ImageIndex = (int)Image.LightFolder;
 		}
 	}
 }

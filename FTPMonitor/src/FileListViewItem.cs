@@ -20,7 +20,7 @@ namespace Talsatia.FTPMonitor
 			SubItems.Add("");
 			DateTime = fli.DateTime;
 			SubItems.Add(DateTime);
-			ImageIndex = 4;
+			ImageIndex = (int)Image.File;
 		}
 	}
 
