@@ -213,7 +213,6 @@ namespace Talsatia.FTPMonitor
 					Logger.Log(Priority.Info, "Emailed critical alert. Profile: '"+ profile.Name +"' Email: '"+ profile.CriticalEmail2Addr +"'");
 				}
 
-				profile.AlertState = AlertState.Critical;
 				return true;
 			}
 			catch(Exception ex)
@@ -285,7 +284,6 @@ namespace Talsatia.FTPMonitor
 					Logger.Log(Priority.Info, "Emailed warning alert. Profile: '"+ profile.Name +"' Email: '"+ profile.WarningEmail2Addr +"'");
 				}
 
-				profile.AlertState = AlertState.Critical;
 				return true;
 			}
 			catch(Exception ex)
